@@ -1,0 +1,50 @@
+using SydaDor.GAIA.Infrastructure;
+using SydaDor.GAIA.Service.SMSMessager.Lib;
+
+namespace SydaDor.GAIA.Service.SMSMessager.TopShelf
+{
+    public class TopShelfHost
+    {
+        public TopShelfHost()
+        {
+        }
+
+        public void Start()
+        {
+            // Platform initialization must finish before the first log call or the engine start,
+            // since both may rely on what it sets up.
+            Bootstrapper.Run();
+
+            Log.Info(
+                Constants.LogAppModule,
+                "SMS Messager Service",
+                "Start SMSMessageService begin.");
+
+            // If this throws, the success message below is never logged and the start failure
+            // reaches the host.
+            SMSMessageService.Start();
+
+            Log.Info(
+                Constants.LogAppModule,
+                "SMS Messager Service",
+                "Start SMSMessageService successfully.");
+        }
+
+        public void Stop()
+        {
+            Log.Info(
+                Constants.LogAppModule,
+                "SMS Messager Service",
+                "Stop SMSMessageService begin.");
+
+            // The stop messages bracket this call, so a missing success line shows the stop did
+            // not complete.
+            SMSMessageService.Stop();
+
+            Log.Info(
+                Constants.LogAppModule,
+                "SMS Messager Service",
+                "Stop SMSMessageService successfully.");
+        }
+    }
+}
