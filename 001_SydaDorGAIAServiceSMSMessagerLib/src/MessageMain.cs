@@ -11,8 +11,8 @@ using SydaDor.GAIA.Kernel.Entity;
 namespace SydaDor.GAIA.Service.SMSMessager.Lib
 {
     /// <summary>
-    /// Owns the in-memory send queue and two threads: one posts messages from the queue, the other
-    /// polls the store for new messages.
+    /// Owns the in-memory send queue and three threads: one posts messages from the queue, one
+    /// polls the store for new messages, one pulls delivery reports.
     /// </summary>
     class MessageMain
     {
@@ -41,10 +41,11 @@ namespace SydaDor.GAIA.Service.SMSMessager.Lib
             // Unfinished rows are queued before the threads start, so they are sent ahead of newly
             // polled messages.
             LoadUnCompleteTask();
-            int threadCount = 2;
+            int threadCount = 3;
             _workThreads = new Thread[threadCount];
             _workThreads[0] = new Thread(() => { Post(); }) { Name = "MessagePoster" };
             _workThreads[1] = new Thread(() => { Whisper(); }) { Name = "MessageWhisper" };
+            _workThreads[2] = new Thread(() => { Report(); }) { Name = "MessageReporter" };
 
             foreach (Thread thread in _workThreads)
             {
@@ -79,6 +80,8 @@ namespace SydaDor.GAIA.Service.SMSMessager.Lib
                             continue;
                         }
                     }
+                    // Stored with its serial number before it is queued, so reports can find it.
+                    _messageStore.AddMessage(wrapper);
                     _smsMessageList.Enqueue(wrapper);
                 }
 
@@ -90,7 +93,7 @@ namespace SydaDor.GAIA.Service.SMSMessager.Lib
         {
             Log.Debug(Constants.LogAppModule, Const.SubAppModule, "Begin stop threads");
             // The threads see the flag only between loop iterations, so a Post in progress or
-            // Whisper's 5 second sleep delays the stop.
+            // Whisper's or Report's 5 second sleep delays the stop.
             _isRunable = false;
 
             // 分线程独立等待信息发送完成
@@ -103,7 +106,7 @@ namespace SydaDor.GAIA.Service.SMSMessager.Lib
 
                 foreach (Thread thread in _workThreads)
                 {
-                    // Waits for both threads to finish and polls every 500 ms, because no Join is
+                    // Waits for all threads to finish and polls every 500 ms, because no Join is
                     // used.
                     if (thread.ThreadState != ThreadState.Stopped)
                     {
@@ -218,6 +221,18 @@ namespace SydaDor.GAIA.Service.SMSMessager.Lib
                 Thread.Sleep(5000);
             }
 
+        }
+
+        private void Report()
+        {
+            IMessageReporter messageReporter = new MessageReporter();
+
+            while (_isRunable)
+            {
+                messageReporter.Report();
+                // Pulls delivery reports every 5 seconds.
+                Thread.Sleep(5000);
+            }
         }
 
     }
