@@ -213,10 +213,11 @@ namespace SydaDor.GAIA.Service.SMSMessager.Lib
 
         private void Whisper()
         {
+            IMessageWhisper messageWhisper = new MessageWhisper();
 
             while (_isRunable)
             {
-                Push(_messageStore.GetNewMessage());
+                Push(messageWhisper.GetNewMessage());
                 // Polls the store every 5 seconds.
                 Thread.Sleep(5000);
             }

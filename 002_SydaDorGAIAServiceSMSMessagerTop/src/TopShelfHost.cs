@@ -1,3 +1,4 @@
+using System.ServiceModel;
 using SydaDor.GAIA.Infrastructure;
 using SydaDor.GAIA.Service.SMSMessager.Lib;
 
@@ -5,6 +6,8 @@ namespace SydaDor.GAIA.Service.SMSMessager.TopShelf
 {
     public class TopShelfHost
     {
+        private ServiceHost _serviceHost;
+
         public TopShelfHost()
         {
         }
@@ -24,6 +27,10 @@ namespace SydaDor.GAIA.Service.SMSMessager.TopShelf
             // reaches the host.
             SMSMessageService.Start();
 
+            // Hosts ISMSMessageService at the endpoint in App.config.
+            this._serviceHost = new ServiceHost(typeof(SMSMessageService));
+            this._serviceHost.Open();
+
             Log.Info(
                 Constants.LogAppModule,
                 "SMS Messager Service",
@@ -36,6 +43,8 @@ namespace SydaDor.GAIA.Service.SMSMessager.TopShelf
                 Constants.LogAppModule,
                 "SMS Messager Service",
                 "Stop SMSMessageService begin.");
+
+            this._serviceHost.Close();
 
             // The stop messages bracket this call, so a missing success line shows the stop did
             // not complete.

@@ -1,9 +1,10 @@
 // Stand-in for the Topshelf service host (not served by NuGet here; there is no Windows service
-// manager): it runs the service in the console until Ctrl+C, and "install" or "uninstall" only
+// manager): under Mono it runs the service in the console until Ctrl+C (or SIGTERM), and "install" or "uninstall" only
 // print what would be registered.
 using System;
 using System.Linq;
-using System.Threading;
+using Mono.Unix;
+using Mono.Unix.Native;
 
 namespace Topshelf
 {
@@ -48,11 +49,10 @@ namespace Topshelf
                 return;
             }
 
-            ManualResetEvent stopping = new ManualResetEvent(false);
-            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stopping.Set(); };
+            UnixSignal[] stopSignals = { new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM) };
             this._start(this._serviceName);
             Console.WriteLine("Running; press Ctrl+C to stop.");
-            stopping.WaitOne();
+            UnixSignal.WaitAny(stopSignals);
             this._stop();
         }
     }
