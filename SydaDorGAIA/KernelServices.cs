@@ -35,12 +35,18 @@ namespace SydaDor.GAIA.Kernel.Services
         }
 
         /// <summary>
-        /// Inserts every property of the entity into the column of its name.
+        /// Inserts every property of the entity into the column of its name; with updateOnId, a
+        /// row whose Id is already there gets every column updated instead.
         /// </summary>
-        internal static int Insert(string table, object entity, string suffix)
+        internal static int Insert(string table, object entity, bool updateOnId)
         {
             string[] columns = entity.GetType().GetProperties().Select(p => p.Name).ToArray();
-            return Execute(string.Format("insert into {0} ({1}) values (@{2}) {3}", table, string.Join(", ", columns), string.Join(", @", columns), suffix), entity);
+            string sql = string.Format("insert into {0} ({1}) values (@{2})", table, string.Join(", ", columns), string.Join(", @", columns));
+            if (updateOnId)
+            {
+                sql += " on conflict (Id) do update set " + string.Join(", ", columns.Select(c => c + " = excluded." + c));
+            }
+            return Execute(sql, entity);
         }
 
         internal static List<T> Query<T>(string sql, object values) where T : new()
@@ -151,8 +157,7 @@ namespace SydaDor.GAIA.Kernel.Services.MDC.Implementation
         public bool Save(MsgSmsEntity entity)
         {
             entity.CreatedOn = entity.CreatedOn ?? SystemTime.Now();
-            IEnumerable<string> columns = typeof(MsgSmsEntity).GetProperties().Select(p => p.Name + " = excluded." + p.Name);
-            return Database.Insert("MsgSms", entity, "on conflict (Id) do update set " + string.Join(", ", columns)) > 0;
+            return Database.Insert("MsgSms", entity, true) > 0;
         }
 
         public bool UpdateStatus(MsgSmsEntity entity)
@@ -164,7 +169,7 @@ namespace SydaDor.GAIA.Kernel.Services.MDC.Implementation
 
         public bool AddReport(MsgSmsReportEntity entity)
         {
-            return Database.Insert("MsgSmsReport", entity, "") > 0;
+            return Database.Insert("MsgSmsReport", entity, false) > 0;
         }
 
         public bool UpdateReport(MsgSmsEntity entity)

@@ -1,6 +1,6 @@
 // Stand-in for the Topshelf service host (not served by NuGet here; there is no Windows service
-// manager): under Mono it runs the service in the console until Ctrl+C (or SIGTERM), and "install" or "uninstall" only
-// print what would be registered.
+// manager): under Mono it runs the service in the console until Ctrl+C (or SIGTERM), and
+// "install" or "uninstall" only print what would be registered.
 using System;
 using System.Linq;
 using Mono.Unix;
