@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
@@ -158,6 +159,14 @@ namespace SydaDor.GAIA.Service.SMSMessager.Lib
             {
                 foreach (SMSMessageWrapper wrapper in wrappers)
                 {
+                    // A row that another program wrote has no serial number yet: Push gives it one,
+                    // stores it and queues it, as for a polled row.
+                    if (string.IsNullOrEmpty(wrapper.SerialNo))
+                    {
+                        Push(new List<SMSMessage> { wrapper.SMSMessage });
+                        continue;
+                    }
+
                     if (!_smsMessageList.IsEmpty)
                     {
                         if (_smsMessageList.Any(p=>p.Id == wrapper.Id))// 重复问题
@@ -217,7 +226,14 @@ namespace SydaDor.GAIA.Service.SMSMessager.Lib
 
             while (_isRunable)
             {
-                Push(messageWhisper.GetNewMessage());
+                try
+                {
+                    Push(messageWhisper.GetNewMessage());
+                }
+                catch (Exception ex)
+                {
+                    Log.Exception(Constants.LogAppModule, Const.SubAppModule, ex);
+                }
                 // Polls the store every 5 seconds.
                 Thread.Sleep(5000);
             }
@@ -230,7 +246,14 @@ namespace SydaDor.GAIA.Service.SMSMessager.Lib
 
             while (_isRunable)
             {
-                messageReporter.Report();
+                try
+                {
+                    messageReporter.Report();
+                }
+                catch (Exception ex)
+                {
+                    Log.Exception(Constants.LogAppModule, Const.SubAppModule, ex);
+                }
                 // Pulls delivery reports every 5 seconds.
                 Thread.Sleep(5000);
             }

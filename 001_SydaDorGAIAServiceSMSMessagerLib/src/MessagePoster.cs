@@ -22,14 +22,15 @@ namespace SydaDor.GAIA.Service.SMSMessager.Lib
         }
 
         /// <summary>
-        /// Returns true for expired messages so the caller does not requeue them; false only when
-        /// sending throws or the sender reports failure.
+        /// Returns true for expired messages so the caller does not requeue them; false when no
+        /// sender is available, sending throws or the sender reports failure. A status that cannot
+        /// be saved is logged and does not change the result.
         /// </summary>
         public bool Post(SMSMessageWrapper wrapper)
         {
             Log.Debug(Constants.LogAppModule, Const.SubAppModule, wrapper.Id + "准备发送");
 
-            bool result = true;
+            bool result = false;
             wrapper.LastRunOn = SystemTime.Now();
             // RunTimes is counted before the expiry check, so every attempt counts toward the
             // retry limit of five.
@@ -41,7 +42,14 @@ namespace SydaDor.GAIA.Service.SMSMessager.Lib
                 if (wrapper.SMSMessage.ExpiredOn.Value < SystemTime.Now())
                 {
                     wrapper.Status = SMSStatus.Expired;
-                    this._messageStore.UpdateStatus(wrapper);
+                    try
+                    {
+                        this._messageStore.UpdateStatus(wrapper);
+                    }
+                    catch (Exception e)
+                    {
+                        Log.Exception(Constants.LogAppModule, Const.SubAppModule, e);
+                    }
 
                     return true;
                 }
@@ -68,8 +76,7 @@ namespace SydaDor.GAIA.Service.SMSMessager.Lib
                 };
 
                 ISMSSender sender = CommonHelper.GetSmsSender();
-                // With no sender available, result stays true and the message is marked Sent
-                // without being sent.
+                // With no sender available, result stays false and the message is marked Failed.
                 if (sender != null)
                 {
                     result = sender.Send(message);
@@ -87,7 +94,14 @@ namespace SydaDor.GAIA.Service.SMSMessager.Lib
 
             wrapper.Status = result ? SMSStatus.Sent : SMSStatus.Failed;
 
-            this._messageStore.UpdateStatus(wrapper);
+            try
+            {
+                this._messageStore.UpdateStatus(wrapper);
+            }
+            catch (Exception e)
+            {
+                Log.Exception(Constants.LogAppModule, Const.SubAppModule, e);
+            }
 
             return result;
         }

@@ -147,19 +147,19 @@ namespace SydaDor.GAIA.Service.SMSMessager.Lib
                 return _reportCallback[source];
             }
 
-            // A config without a comma makes configSplit[1] throw, and this happens outside the
-            // try block.
-            var configSplit = config.Split(',');
-
-            var ap = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, configSplit[0].Trim());
-            var cls = configSplit[1].Trim();
-
-            if (File.Exists(ap))
+            try
             {
-                var asm = Assembly.LoadFrom(ap);
+                // A config without a comma or an assembly that cannot be loaded is logged and
+                // yields null, like a class that cannot be created.
+                var configSplit = config.Split(',');
 
-                try
+                var ap = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, configSplit[0].Trim());
+                var cls = configSplit[1].Trim();
+
+                if (File.Exists(ap))
                 {
+                    var asm = Assembly.LoadFrom(ap);
+
                     // The class name lookup ignores case; an instance that does not implement
                     // ISMSReportCallback yields null and is not cached, so loading is attempted
                     // again next time.
@@ -170,10 +170,10 @@ namespace SydaDor.GAIA.Service.SMSMessager.Lib
                         return callback;
                     }
                 }
-                catch (Exception ex)
-                {
-                    Log.Exception(Constants.LogAppModule, Const.SubAppModule, ex);
-                }
+            }
+            catch (Exception ex)
+            {
+                Log.Exception(Constants.LogAppModule, Const.SubAppModule, ex);
             }
 
             return null;

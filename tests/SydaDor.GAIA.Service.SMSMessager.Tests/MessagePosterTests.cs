@@ -29,14 +29,19 @@ namespace SydaDor.GAIA.Service.SMSMessager.Tests
         }
 
         [Fact]
-        public void RefusedMobileEndsFailed()
+        public void RefusedMobileOrNoSenderEndsFailed()
         {
-            SMSMessageWrapper wrapper = Stored(Message("1380013800x"));
+            SMSMessageWrapper wrapper = Stored(Message("1380013800x")), unsent = Stored(Message("13800138000"));
+            MessagePoster poster = new MessagePoster();
 
-            Assert.False(new MessagePoster().Post(wrapper));
+            Assert.False(poster.Post(wrapper));
+            // Without settings no sender can be picked.
+            CCM.Current = null;
+            Assert.False(poster.Post(unsent));
 
-            Assert.False(Reached(wrapper.SerialNo));
+            Assert.False(Reached(wrapper.SerialNo) || Reached(unsent.SerialNo));
             Assert.Equal(SMSStatus.Failed, Row(wrapper.SerialNo).Status);
+            Assert.Equal(SMSStatus.Failed, Row(unsent.SerialNo).Status);
         }
 
         [Fact]
@@ -50,6 +55,27 @@ namespace SydaDor.GAIA.Service.SMSMessager.Tests
 
             Assert.False(Reached(wrapper.SerialNo));
             Assert.Equal(SMSStatus.Expired, Row(wrapper.SerialNo).Status);
+        }
+
+        [Fact]
+        public void StatusThatCannotBeSavedLeavesPostAnswering()
+        {
+            var message = Message("13800138000");
+            message.ExpiredOn = SystemTime.Now().AddMinutes(-1);
+            SMSMessageWrapper wrapper = Stored(Message("13800138000")), expired = Stored(message);
+
+            Scalar("revoke update on MsgSms from current_user");
+            try
+            {
+                Assert.False(new MessagePoster().Post(wrapper));
+                Assert.True(new MessagePoster().Post(expired));
+            }
+            finally
+            {
+                Scalar("grant update on MsgSms to current_user");
+            }
+            Assert.False(Reached(wrapper.SerialNo));
+            Assert.Equal(SMSStatus.Queued, Row(expired.SerialNo).Status);
         }
     }
 }

@@ -29,9 +29,9 @@ namespace SydaDor.GAIA.Service.SMSMessager.Tests
         [Fact]
         public void ReportRoundStoresReportsMarksMessagesAndRunsCallbacks()
         {
-            Scalar("insert into SysCode (App, Type, ItemName, ItemValue) values (@p0, @p1, @p2, @p3) on conflict do nothing",
+            Scalar("insert into SysCode (App, Type, ItemName, ItemValue) values (@p0, @p1, @p2, @p3), (@p0, @p1, 'NOCOMMA', 'Crm.Sms.dll') on conflict do nothing",
                 "GAIA", "SMS_REPORT_CALLBACK", "TESTS", typeof(TestReportCallback).Assembly.GetName().Name + ".dll, " + typeof(TestReportCallback).FullName);
-            SMSMessageWrapper[] sent = new[] { Message("13800138001"), Message("13800138002", "true", "TESTS"), Message("13800138003", "false", "TESTS"), Message("13800138004", "throw", "TESTS") }
+            SMSMessageWrapper[] sent = new[] { Message("13800138001"), Message("13800138002", "true", "TESTS"), Message("13800138003", "false", "TESTS"), Message("13800138004", "throw", "TESTS"), Message("13800138005", "", "NOCOMMA") }
                 .Select(m => Stored(m)).ToArray();
             foreach (SMSMessageWrapper wrapper in sent)
             {
@@ -47,6 +47,7 @@ namespace SydaDor.GAIA.Service.SMSMessager.Tests
             Assert.Equal("true", rows[1].CallbackResult);
             Assert.Equal("false", rows[2].CallbackResult);
             Assert.Contains("InvalidOperationException: callback refused " + sent[3].Id, rows[3].CallbackResult);
+            Assert.Null(rows[4].CallbackResult);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ServiceModel;
+using System.Threading;
 using SydaDor.GAIA.DomainObjects;
 using SydaDor.GAIA.Kernel.Entity;
 using SydaDor.GAIA.Service.SMSMessager.Lib;
@@ -28,8 +29,19 @@ namespace SydaDor.GAIA.Service.SMSMessager.Tests
                 new BasicHttpBinding(), "http://127.0.0.1:5098/SMSMessageService");
             TopShelfHost host = new TopShelfHost();
 
+            Scalar("insert into MsgSms (Id, Mobile, Contents, Status) values (@p0, '13800138016', 'waiting', 0)", created.Id + "-waiting");
             host.Start();
-            Scalar("insert into MsgSms (Id, Mobile, Contents, Status) values (@p0, '13800138014', 'polled', 0)", created.Id + "-polled");
+            // A poll and a report round that the database refuses do not stop the service.
+            Scalar("revoke update on SysSequence from current_user; revoke insert on MsgSmsReport from current_user");
+            try
+            {
+                Scalar("insert into MsgSms (Id, Mobile, Contents, Status) values (@p0, '13800138014', 'polled', 0)", created.Id + "-polled");
+                Thread.Sleep(6000);
+            }
+            finally
+            {
+                Scalar("grant update on SysSequence to current_user; grant insert on MsgSmsReport to current_user");
+            }
             ISMSMessageService client = factory.CreateChannel();
             Assert.True(client.Send(new List<SMSMessage> { batched, refused }));
             Assert.True(client.SendOne(one));
@@ -38,10 +50,12 @@ namespace SydaDor.GAIA.Service.SMSMessager.Tests
 
             WaitUntil(() => Status(created.Id) == SMSStatus.Sent && Status(paused.Id) == SMSStatus.Sent
                 && Status(one.Id) == SMSStatus.Sent && Status(batched.Id) == SMSStatus.Sent && Status(created.Id + "-polled") == SMSStatus.Sent
+                && Status(created.Id + "-waiting") == SMSStatus.Sent
                 && (int)Scalar("select RunTimes from MsgSms where Id = @p0", refused.Id) == 5);
             Assert.Equal(SMSStatus.Failed, Status(refused.Id));
             string polled = (string)Scalar("select SerialNo from MsgSms where Id = @p0 and Status = 3", created.Id + "-polled");
             Assert.True(Reached(polled));
+            Assert.True(Reached((string)Scalar("select SerialNo from MsgSms where Id = @p0", created.Id + "-waiting")));
             WaitUntil(() => "N/A".Equals(Scalar("select CallbackResult from MsgSms where SerialNo = @p0 and IsSyncReport", polled)));
 
             host.Stop();
