@@ -18,7 +18,7 @@ namespace SydaDor.GAIA.Service.SMSMessager.TopShelf
                 string sName = ConfigurationManager.AppSettings["ServiceName"];
                 if (!string.IsNullOrEmpty(sName))
                 {
-                    return sName.ToString();
+                    return sName;
                 }
                 else
                 {
@@ -34,7 +34,7 @@ namespace SydaDor.GAIA.Service.SMSMessager.TopShelf
                 string sName = ConfigurationManager.AppSettings["DisplayName"];
                 if (!string.IsNullOrEmpty(sName))
                 {
-                    return sName.ToString();
+                    return sName;
                 }
                 else
                 {
@@ -50,7 +50,7 @@ namespace SydaDor.GAIA.Service.SMSMessager.TopShelf
                 string sName = ConfigurationManager.AppSettings["ServiceDesc"];
                 if (!string.IsNullOrEmpty(sName))
                 {
-                    return sName.ToString();
+                    return sName;
                 }
                 else
                 {
