@@ -14,7 +14,7 @@ namespace SydaDor.GAIA.Service.SMSMessager.Lib
         /// 从中间件拉新数据.
         /// </summary>
         /// <returns></returns>
-        public System.Collections.Generic.ICollection<SMSMessage> GetNewMessage()
+        public ICollection<SMSMessage> GetNewMessage()
         {
             try
             {
