@@ -153,17 +153,17 @@ namespace SydaDor.GAIA.Service.SMSMessager.Lib
                 // yields null, like a class that cannot be created.
                 var configSplit = config.Split(',');
 
-                var ap = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, configSplit[0].Trim());
-                var cls = configSplit[1].Trim();
+                var assemblyPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, configSplit[0].Trim());
+                var className = configSplit[1].Trim();
 
-                if (File.Exists(ap))
+                if (File.Exists(assemblyPath))
                 {
-                    var asm = Assembly.LoadFrom(ap);
+                    var asm = Assembly.LoadFrom(assemblyPath);
 
                     // The class name lookup ignores case; an instance that does not implement
                     // ISMSReportCallback yields null and is not cached, so loading is attempted
                     // again next time.
-                    var callback = asm.CreateInstance(cls, true, BindingFlags.CreateInstance, null, null, null, null) as ISMSReportCallback;
+                    var callback = asm.CreateInstance(className, true, BindingFlags.CreateInstance, null, null, null, null) as ISMSReportCallback;
                     if (callback != null)
                     {
                         _reportCallback.Add(source, callback);
