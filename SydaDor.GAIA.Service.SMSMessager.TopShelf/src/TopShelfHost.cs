@@ -20,7 +20,7 @@ namespace SydaDor.GAIA.Service.SMSMessager.TopShelf
 
             Log.Info(
                 Constants.LogAppModule,
-                "SMS Messager Service",
+                Const.SubAppModule,
                 "Start SMSMessageService begin.");
 
             // If this throws, the success message below is never logged and the start failure
@@ -33,7 +33,7 @@ namespace SydaDor.GAIA.Service.SMSMessager.TopShelf
 
             Log.Info(
                 Constants.LogAppModule,
-                "SMS Messager Service",
+                Const.SubAppModule,
                 "Start SMSMessageService successfully.");
         }
 
@@ -41,7 +41,7 @@ namespace SydaDor.GAIA.Service.SMSMessager.TopShelf
         {
             Log.Info(
                 Constants.LogAppModule,
-                "SMS Messager Service",
+                Const.SubAppModule,
                 "Stop SMSMessageService begin.");
 
             this._serviceHost.Close();
@@ -52,7 +52,7 @@ namespace SydaDor.GAIA.Service.SMSMessager.TopShelf
 
             Log.Info(
                 Constants.LogAppModule,
-                "SMS Messager Service",
+                Const.SubAppModule,
                 "Stop SMSMessageService successfully.");
         }
     }
